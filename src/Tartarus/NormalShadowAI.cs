@@ -421,6 +421,12 @@ namespace Tartarus
                 DoAnimationClientRpc("alert");
         }
 
+        [ClientRpc]
+        public void ChangeStateClientRpc(State state)
+        {
+            stateType = state;
+        }
+
         [ClientRpc(Delivery = RpcDelivery.Unreliable)]
         public void DoAnimationClientRpc(string animationName)
         {

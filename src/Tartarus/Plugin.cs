@@ -6,7 +6,6 @@ using HarmonyLib;
 using LethalLevelLoader;
 using System;
 using System.Reflection;
-using Tartarus.Mono;
 using Unity.Netcode;
 using UnityEngine;
 

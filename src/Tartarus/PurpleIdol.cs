@@ -1,4 +1,3 @@
-using Tartarus.Base;
 using UnityEngine;
 
 namespace Tartarus

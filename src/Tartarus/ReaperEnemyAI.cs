@@ -422,6 +422,12 @@ namespace Tartarus
         #endregion
         #region DoAnimationRPC
         
+        [ClientRpc]
+        public void ChangeStateClientRpc(State state)
+        {
+            stateType = state;
+        }
+
         [ClientRpc(Delivery = RpcDelivery.Unreliable)]
         public void DoAnimationClientRpc(string animationName)
         {

@@ -356,6 +356,12 @@ namespace Tartarus
             }
         }
 
+        [ClientRpc]
+        public void ChangeStateClientRpc(State state)
+        {
+            stateType = state;
+        }
+
         [ClientRpc(Delivery = RpcDelivery.Unreliable)]
         public void DoAnimationClientRpc(string animationName)
         {
