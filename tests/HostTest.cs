@@ -33,7 +33,7 @@ namespace Tartarus.Tests
             Plugin.moonEntryPlayCount = 0;
         }
 
-        protected static GameObject Object(string name, Vector3 position, GameObject parent = null)
+        protected static GameObject New(string name, Vector3 position, GameObject parent = null)
         {
             var g = new GameObject(name);
             if (parent != null) g.transform.parent = parent.transform;
@@ -52,7 +52,7 @@ namespace Tartarus.Tests
 
         protected static T Item<T>(string name, Vector3 position, int value = 0) where T : GrabbableObject
         {
-            var g = Object(name, position);
+            var g = New(name, position);
             g.layer = 6;
             g.AddComponent<Collider>();
             g.AddComponent<NetworkObject>();
@@ -83,8 +83,8 @@ namespace Tartarus.Tests
         /// <summary>The interior's network controller and music controller with its songs and two sources.</summary>
         protected TartarusInteriorController Interior(int songs = 3)
         {
-            Object("Network controller", Vector3.zero).AddComponent<TartarusInteriorNetworkController>();
-            var interior = Object("Interior", Vector3.zero).AddComponent<TartarusInteriorController>();
+            New("Network controller", Vector3.zero).AddComponent<TartarusInteriorNetworkController>();
+            var interior = New("Interior", Vector3.zero).AddComponent<TartarusInteriorController>();
             for (int i = 0; i < songs; i++) interior.tartarusSongs.Add(Clip("Block song " + i));
             Host.Set(interior, "velvetRoomSong", Clip("Velvet room song"));
             Host.Set(interior, "musicSource1", music1 = interior.gameObject.AddComponent<AudioSource>());

@@ -58,8 +58,8 @@ public class Block2TentacleController : NetworkBehaviour
     }
 
     /// <summary>
-    /// Timeline: at 4s the search animation plays, at 4.5s grabbing is armed; the outer completion
-    /// callback runs before then, so exploring is false again by the time canKill is set.
+    /// Timeline: the search animation plays at once and grabbing is armed 0.5 s later; exploring is
+    /// false again after 4 s.
     /// </summary>
     public void Explore()
     {

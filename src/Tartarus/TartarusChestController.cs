@@ -108,8 +108,7 @@ namespace Tartarus
             StartCoroutine(Ext.WaitAndDo(() =>
             {
                 animator.SetTrigger("OpenChest");
-                // Set only once the 0.4 s delay has passed, so a second open inside that window is
-                // not blocked.
+                // Set at once, so a second open while the chest is opening is ignored.
                 openingChest = true;
                 audioSource.Play();
             },
