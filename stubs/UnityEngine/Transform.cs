@@ -36,6 +36,10 @@ namespace UnityEngine
 
         internal void Detach() => parentTransform = null;
 
+        public int childCount => children.Count;
+
+        public Transform GetChild(int index) => children[index];
+
         public Transform root => parentTransform == null ? this : parentTransform.root;
 
         public Vector3 lossyScale => parentTransform == null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale);
