@@ -28,6 +28,8 @@ namespace Tartarus.Tests
             local = players[0];
             remote = players[1];
             remote.transform.position = new Vector3(500, 0, 500);
+            // Each test is a new game process: no patches from an earlier load.
+            Plugin.Harmony.UnpatchAll(Plugin.Harmony.Id);
             Host.LoadPlugin<Plugin>();
             UnityEngine.Random.InitState(1);
             Plugin.moonEntryPlayCount = 0;

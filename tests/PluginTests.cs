@@ -21,6 +21,7 @@ namespace Tartarus.Tests
         public void FirstLoadWritesEveryEntryWithItsDefaultPatchesTheDoorAndRunsTheNetcodeInitializers()
         {
             File.Delete(ConfigFile);
+            Plugin.Harmony.UnpatchAll(Plugin.Harmony.Id);
             var console = Console.Out;
             var log = new StringWriter();
             Console.SetOut(log);
@@ -44,7 +45,7 @@ namespace Tartarus.Tests
             Assert.Contains("Configure the value of the reward for killing The Reaper.", text);
 
             var patches = Harmony.GetPatchInfo(typeof(HangarShipDoor).GetMethod(nameof(HangarShipDoor.SetDoorOpen)));
-            Assert.Contains(patches.Postfixes, p => p.PatchMethod.Name == "OpenDoorPatch");
+            Assert.Equal("OpenDoorPatch", Assert.Single(patches.Postfixes).PatchMethod.Name);
             Assert.Contains("Thank you for trying out Tartarus!", log.ToString());
             Assert.DoesNotContain("NetcodePatcher Failed!", log.ToString());
         }

@@ -138,12 +138,11 @@ public class EnemyAI : NetworkBehaviour
     }
 
     /// <summary>Whether the position is within range and the view width from the eye, with no wall between.</summary>
-    public bool CheckLineOfSightForPosition(Vector3 objectPosition, float width = 45f, int range = 60, float proximityAwareness = -1f, Transform overrideEye = null)
+    public bool CheckLineOfSightForPosition(Vector3 objectPosition, float width = 45f, int range = 60)
     {
-        Transform from = overrideEye != null ? overrideEye : eye != null ? eye : transform;
+        Transform from = eye != null ? eye : transform;
         Vector3 toPosition = objectPosition - from.position;
-        if (toPosition.magnitude > range) return false;
-        if (toPosition.magnitude > proximityAwareness && Vector3.Angle(from.forward, toPosition) > width / 2) return false;
+        if (toPosition.magnitude > range || Vector3.Angle(from.forward, toPosition) > width / 2) return false;
         return !Physics.Linecast(from.position, objectPosition, out _, SightBlockingMask, QueryTriggerInteraction.Ignore);
     }
 
@@ -178,13 +177,13 @@ public class EnemyAI : NetworkBehaviour
         if (destroy) Destroy(gameObject);
     }
 
-    public void KillEnemyOnOwnerClient(bool overrideDestroy = false)
+    public void KillEnemyOnOwnerClient()
     {
-        if (IsOwner) KillEnemy(overrideDestroy);
+        if (IsOwner) KillEnemy();
     }
 
     /// <summary>The local living player on that collider, else null.</summary>
-    public PlayerControllerB MeetsStandardPlayerCollisionConditions(Collider other, bool inKillAnimation = false, bool overrideIsInsideFactoryCheck = false)
+    public PlayerControllerB MeetsStandardPlayerCollisionConditions(Collider other)
     {
         var player = other.GetComponent<PlayerControllerB>();
         if (isEnemyDead || player == null || player != GameNetworkManager.Instance.localPlayerController || player.isPlayerDead) return null;

@@ -107,12 +107,9 @@ public class TimeOfDay : NetworkBehaviour
 public enum LevelWeatherType
 {
     None = -1,
-    DustClouds,
-    Rainy,
-    Stormy,
-    Foggy,
-    Flooded,
-    Eclipsed
+    Rainy = 1,
+    Flooded = 4,
+    Eclipsed = 5
 }
 
 public class AudioReverbPresets : MonoBehaviour
@@ -171,6 +168,5 @@ public enum CauseOfDeath
 
 public enum ScreenShakeType
 {
-    Big,
-    Small
+    Big
 }

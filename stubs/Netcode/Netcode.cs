@@ -14,7 +14,6 @@ namespace Unity.Netcode
         public NetworkConfig NetworkConfig = new();
 
         public bool IsServer { get; private set; }
-        public bool IsHost { get; private set; }
         public bool IsListening { get; private set; }
         public ulong LocalClientId { get; private set; }
 
@@ -22,7 +21,7 @@ namespace Unity.Netcode
 
         public bool StartHost()
         {
-            IsServer = IsHost = IsListening = true;
+            IsServer = IsListening = true;
             LocalClientId = 0;
             return true;
         }
@@ -40,7 +39,6 @@ namespace Unity.Netcode
 
     public class NetworkPrefab
     {
-        public GameObject Prefab;
         public uint SourcePrefabGlobalObjectIdHash;
     }
 
@@ -66,7 +64,7 @@ namespace Unity.Netcode
     {
         NetworkBehaviour behaviour;
 
-        public bool TryGet<T>(out T value, NetworkManager networkManager = null) where T : NetworkBehaviour
+        public bool TryGet<T>(out T value) where T : NetworkBehaviour
         {
             value = behaviour as T;
             return value != null;
@@ -79,7 +77,7 @@ namespace Unity.Netcode
     {
         NetworkObject networkObject;
 
-        public bool TryGet(out NetworkObject value, NetworkManager networkManager = null)
+        public bool TryGet(out NetworkObject value)
         {
             value = networkObject;
             return value != null;

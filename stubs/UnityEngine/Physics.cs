@@ -9,14 +9,12 @@ namespace UnityEngine
     public enum QueryTriggerInteraction
     {
         UseGlobal,
-        Ignore,
-        Collide
+        Ignore
     }
 
     public class Collider : Component
     {
         public bool isTrigger;
-        public bool enabled = true;
 
         internal Vector3 Center => transform.position;
         internal Vector3 HalfExtents
@@ -54,21 +52,14 @@ namespace UnityEngine
         public static implicit operator int(LayerMask mask) => mask.value;
         public static implicit operator LayerMask(int value) => new() { value = value };
 
-        public static int NameToLayer(string layerName) => layerName switch
-        {
-            "Default" => 0,
-            "Player" => 3,
-            "Props" => 6,
-            "MapHazards" => 21,
-            _ => -1
-        };
+        public static int NameToLayer(string layerName) => layerName == "MapHazards" ? 21 : -1;
     }
 
     public static class Physics
     {
         static IEnumerable<Collider> Colliders(int layerMask, QueryTriggerInteraction query) =>
             Scene.Live().SelectMany(g => g.components.OfType<Collider>())
-                .Where(c => c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0 && !(c.isTrigger && query == QueryTriggerInteraction.Ignore));
+                .Where(c => (layerMask & (1 << c.gameObject.layer)) != 0 && !(c.isTrigger && query == QueryTriggerInteraction.Ignore));
 
         public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
             Colliders(layerMask, queryTriggerInteraction).Where(c => c.Overlaps(center, halfExtents)).ToArray();

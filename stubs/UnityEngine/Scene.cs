@@ -81,7 +81,7 @@ namespace UnityEngine
 
         static void Triggers()
         {
-            var colliders = Live().SelectMany(g => g.components.OfType<Collider>()).Where(c => c.enabled).ToList();
+            var colliders = Live().SelectMany(g => g.components.OfType<Collider>()).ToList();
             var now = new HashSet<(Collider, Collider)>();
             for (int i = 0; i < colliders.Count; i++)
                 for (int j = i + 1; j < colliders.Count; j++)
