@@ -23,14 +23,17 @@ namespace Tartarus.Tests
 
         static void OpenShipDoor() => UnityEngine.Object.FindObjectOfType<HangarShipDoor>().SetDoorOpen();
 
-        static TartarusVolumeController Volume(int block, Vector3 position)
+        /// <summary>The local player, inside the building, walks into a floor's volume.</summary>
+        void WalkIntoVolume(int block)
         {
-            var volume = New("Block volume", position);
+            var volume = New("Block volume", new Vector3(20, 0, 0));
             volume.transform.localScale = new Vector3(4, 4, 4);
             volume.AddComponent<Collider>().isTrigger = true;
-            var controller = volume.AddComponent<TartarusVolumeController>();
-            controller.blockNum = block;
-            return controller;
+            volume.AddComponent<TartarusVolumeController>().blockNum = block;
+            local.isInsideFactory = true;
+            Host.Frame();
+            local.transform.position = volume.transform.position;
+            Host.Frame();
         }
 
         [Fact]
@@ -108,12 +111,8 @@ namespace Tartarus.Tests
         {
             var interior = Interior();
             Plugin.MusicMaxVolume.Value = 0.4f;
-            Volume(1, new Vector3(20, 0, 0));
-            local.isInsideFactory = true;
-            Host.Frame();
 
-            local.transform.position = new Vector3(20, 0, 0);
-            Host.Frame();
+            WalkIntoVolume(1);
 
             Assert.Equal(1, interior.currTartarusFloor);
             Assert.Same(interior.tartarusSongs[1], music1.clip);
@@ -139,11 +138,8 @@ namespace Tartarus.Tests
         public void TheCurrentFloorsVolumeChangesNoSong()
         {
             var interior = Interior();
-            Volume(0, new Vector3(20, 0, 0));
-            local.isInsideFactory = true;
-            Host.Frame();
 
-            local.transform.position = new Vector3(20, 0, 0);
+            WalkIntoVolume(0);
             Host.Run(1f);
 
             Assert.Equal(0, interior.currTartarusFloor);
@@ -156,11 +152,8 @@ namespace Tartarus.Tests
         {
             Plugin.MusicEnabled.Value = false;
             var interior = Interior();
-            Volume(1, new Vector3(20, 0, 0));
-            local.isInsideFactory = true;
-            Host.Frame();
 
-            local.transform.position = new Vector3(20, 0, 0);
+            WalkIntoVolume(1);
             Host.Run(1f);
 
             Assert.Equal(1, interior.currTartarusFloor);
