@@ -12,7 +12,6 @@ public class AISearchRoutine
 {
     public bool inProgress;
     public List<GameObject> unsearchedNodes = new();
-    public GameObject currentTargetNode;
 }
 
 public class EnemyAI : NetworkBehaviour
@@ -96,7 +95,6 @@ public class EnemyAI : NetworkBehaviour
             }
             var node = search.unsearchedNodes.OrderBy(n => Vector3.Distance(transform.position, n.transform.position)).First();
             search.unsearchedNodes.Remove(node);
-            search.currentTargetNode = node;
             SetDestinationToPosition(node.transform.position);
             for (float t = 0; search.inProgress && t < 10f && Vector3.Distance(transform.position, node.transform.position) > 1f; t += Time.deltaTime)
                 yield return null;

@@ -24,7 +24,6 @@ namespace GameNetcodeStuff
         public ulong actualClientId;
         public Vector3 externalForceAutoFade;
         public AudioReverbTrigger currentAudioTrigger;
-        public CauseOfDeath causeOfDeath;
 
         public void TeleportPlayer(Vector3 pos, bool withRotation = false, float rot = 0f, bool allowInteractTrigger = false, bool enableController = true)
         {
@@ -46,7 +45,6 @@ namespace GameNetcodeStuff
             if (isPlayerDead) return;
             isPlayerDead = true;
             health = 0;
-            this.causeOfDeath = causeOfDeath;
             if (spawnBody)
             {
                 var body = new GameObject("PlayerBody");
