@@ -88,6 +88,14 @@ namespace Tartarus.Tests
             Assert.Equal(NormalShadowAI.State.Wander, shadow.stateType);
             Assert.Contains("wander", shadow.creatureAnimator.triggers);
             Assert.True(shadow.currentSearch.inProgress);
+
+            // A player who dies in the chase is dropped.
+            local.transform.position = shadow.transform.position + new Vector3(0, 0, 10);
+            Host.Run(1.5f);
+            Assert.Equal(NormalShadowAI.State.Chase, shadow.stateType);
+            local.KillPlayer(Vector3.zero);
+            Host.Run(0.5f);
+            Assert.Equal(NormalShadowAI.State.Wander, shadow.stateType);
         }
 
         [Fact]
@@ -156,6 +164,12 @@ namespace Tartarus.Tests
             Assert.False(reaper.bulletLeft.gameObject.activeSelf);
             Assert.Equal(4, reaper.bullets);
             Assert.Equal(ReaperEnemyAI.State.StickingInFrontOfPlayer, reaper.stateType);
+
+            // Killed after the first shot of a volley, it fires no more.
+            reaper.ShootAttackHitServerRpc();
+            reaper.HitEnemy(reaper.enemyHP, local);
+            Host.Run(1f);
+            Assert.Equal(100 - 5 * 4, local.health);
         }
 
         [Fact]
@@ -195,6 +209,10 @@ namespace Tartarus.Tests
             Assert.NotEqual(Vector3.zero, local.externalForceAutoFade);
             Assert.Equal(ScreenShakeType.Big, HUDManager.Instance.lastShake);
             Assert.Contains("startSwing", reaper.creatureAnimator.triggers);
+
+            // A swing that lands on the dead player's spot is dropped.
+            local.KillPlayer(Vector3.zero);
+            reaper.DamagePlayerClientRpc();
         }
 
         [Fact]
@@ -240,6 +258,17 @@ namespace Tartarus.Tests
             Assert.Equal(new Vector3(0, 0, -30), hand.agent.destination);
             Host.Run(0.5f);
             Assert.True(hand.transform.position.z < 0);
+
+            // More than five seconds away from the player, it wanders again, and flees anew when
+            // the player comes back.
+            local.transform.position = new Vector3(0, 0, 300);
+            Host.Run(6f);
+            Assert.Equal(WealthHandEnemyAI.State.Wander, hand.stateType);
+            Assert.Contains("wander", hand.creatureAnimator.triggers);
+            local.transform.position = hand.transform.position + new Vector3(0, 0, 15);
+            Host.Run(3f);
+            Assert.Equal(WealthHandEnemyAI.State.Run, hand.stateType);
+            Assert.Single(hand.creatureAnimator.triggers, t => t == "wander");
         }
 
         [Fact]

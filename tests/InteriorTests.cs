@@ -152,6 +152,7 @@ namespace Tartarus.Tests
         {
             Plugin.MusicEnabled.Value = false;
             var interior = Interior();
+            music2.clip = Clip("Scene song");
 
             WalkIntoVolume(1);
             Host.Run(1f);

@@ -90,7 +90,7 @@ namespace Tartarus.Tests
             vasePrefab.AddComponent<GrabbableObject>();
             var scrap = RoundManager.Instance.currentLevel.spawnableScrap;
             scrap.Add(new SpawnableItemWithRarity { rarity = 100, spawnableItem = new Item { itemName = "Tarot", itemId = 152767, minValue = 10, maxValue = 20, spawnPrefab = cardPrefab } });
-            scrap.Add(new SpawnableItemWithRarity { rarity = 1, spawnableItem = new Item { itemName = "Gold vase", itemId = 7, minValue = 100, maxValue = 200, spawnPrefab = vasePrefab } });
+            scrap.Add(new SpawnableItemWithRarity { rarity = 1, spawnableItem = new Item { itemName = "Gold vase", itemId = 7, minValue = 100, maxValue = 101, spawnPrefab = vasePrefab } });
             return controller;
         }
 
@@ -126,7 +126,7 @@ namespace Tartarus.Tests
             Assert.Equal("Gold vase(Clone)", vase.name);
             Assert.Equal(new Vector3(0, 1.25f, 0), vase.transform.position);
             Assert.True(vase.NetworkObject.IsSpawned);
-            Assert.Contains(Enumerable.Range(0, 150), k => (int)(k * 1.5f * 2f * (0.5f + 0.15f * 2)) == vase.scrapValue);
+            Assert.Equal(240, vase.scrapValue);
             Assert.Equal(vase.scrapValue, RoundManager.Instance.totalScrapValueInLevel);
             Assert.Equal(5, table.GetComponent<AudioSource>().oneShots.Count);
             Assert.False(table.turningCardIntoItem);

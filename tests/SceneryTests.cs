@@ -48,6 +48,12 @@ namespace Tartarus.Tests
             Assert.Equal(mode + "In", animator.triggers[2]);
             Assert.Equal(new[] { "Out", "In" }, audio.oneShots.ConvertAll(c => c.name));
             Assert.Equal(0, hall.inTriggerCount);
+
+            // On a client, an arrival sends no request: the server's broadcast opens the hall.
+            Host.Set(NetworkManager.Singleton, "<IsServer>k__BackingField", false);
+            local.transform.position = g.transform.position;
+            Host.Frame();
+            Assert.Equal(3, animator.triggers.Count);
         }
 
         [Fact]

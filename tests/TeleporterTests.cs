@@ -85,6 +85,9 @@ namespace Tartarus.Tests
         {
             var teleporter = Teleporter();
             Host.Frame();
+            remote.transform.position = new Vector3(0, 0, 20);
+            Host.Frame();
+            Assert.False(local.isInsideFactory);
 
             teleporter.TeleportPlayerServerRpc(1);
 
@@ -96,6 +99,15 @@ namespace Tartarus.Tests
             Assert.Contains(teleporter.doorAudios[0], exitAudio.oneShots);
             Assert.Equal(1, Vfx().playerID);
             Assert.NotEqual(new Vector3(50, 0, 50), local.transform.position);
+
+            // A door sound on a client that has not looked up the exit yet, then on an exit with
+            // no audio source.
+            teleporter = Teleporter();
+            teleporter.PlayAudioAtTeleportPositionsServerRpc();
+            Assert.Contains(teleporter.doorAudios[0], exitAudio.oneShots);
+            UnityEngine.Object.Destroy(exitAudio);
+            Host.Frame();
+            teleporter.PlayAudioAtTeleportPositionsServerRpc();
         }
 
         [Fact]

@@ -162,9 +162,10 @@ namespace Tartarus
 
         private void UpdateCount(int update)
         {
-            // Enter and exit are counted on every peer, so each client may send its own open or
-            // close request.
+            // Enter and exit are counted on every peer, but only the server sends the open or
+            // close request, so each change is broadcast once.
             inTriggerCount += update;
+            if (!IsServer) return;
 
             // Only the first arrival opens the hall and only the last departure closes it; a count
             // of 2 or more changes nothing.

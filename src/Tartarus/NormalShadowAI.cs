@@ -217,14 +217,15 @@ namespace Tartarus
 
         bool TargetClosestPlayerInAnyCase()
         {
-            // Any player closer than 2000 units can become the target. If every player is farther
-            // than that, the method returns false.
+            // Any controlled, living player closer than 2000 units can become the target. If every
+            // such player is farther than that, the method returns false.
             mostOptimalDistance = 2000f;
             targetPlayer = null;
             // Player slots 0 through connectedPlayersAmount are checked, which is one more than
             // the count of connected players.
             for (int i = 0; i < StartOfRound.Instance.connectedPlayersAmount + 1; i++)
             {
+                if (!StartOfRound.Instance.allPlayerScripts[i].isPlayerControlled || StartOfRound.Instance.allPlayerScripts[i].isPlayerDead) continue;
                 tempDist = Vector3.Distance(this.transform.position, StartOfRound.Instance.allPlayerScripts[i].transform.position);
                 if (tempDist < mostOptimalDistance)
                 {

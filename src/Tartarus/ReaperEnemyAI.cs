@@ -45,6 +45,8 @@ namespace Tartarus
         private Vector3 positionRandomness;
         private Vector3 StalkPos;
         private System.Random enemyRandom = null!;
+        private Coroutine gunAttackCoroutine;
+        private Coroutine swingAttackCoroutine;
         private Vector3 tempVelocity;
         private bool isDeadAnimationDone;
         public TrailRenderer bulletLeft;
@@ -164,7 +166,7 @@ namespace Tartarus
                     }
                     else if (Vector3.Distance(transform.position, targetPlayer.transform.position) < swingDistance)
                     {
-                        StartCoroutine(SwingAttack());
+                        swingAttackCoroutine = StartCoroutine(SwingAttack());
                         ChangeStateClientRpc(State.SwingAttackInProgress);
                     }
                     else
@@ -205,9 +207,11 @@ namespace Tartarus
             // never picked, and the method then returns false.
             mostOptimalDistance = 2000f;
             targetPlayer = null;
-            // The count plus one also covers the host's slot at index 0.
+            // The count plus one also covers the host's slot at index 0. Uncontrolled and dead
+            // players are skipped.
             for (int i = 0; i < StartOfRound.Instance.connectedPlayersAmount + 1; i++)
             {
+                if (!StartOfRound.Instance.allPlayerScripts[i].isPlayerControlled || StartOfRound.Instance.allPlayerScripts[i].isPlayerDead) continue;
                 tempDist = Vector3.Distance(transform.position, StartOfRound.Instance.allPlayerScripts[i].transform.position);
                 if (tempDist < mostOptimalDistance)
                 {
@@ -229,7 +233,7 @@ namespace Tartarus
             // than 10 units away. Otherwise the enemy keeps closing in.
             if (enemyRandom.Next(0, 3) == 0 && timeSinceShooting > 3 && timeSinceAttacking > 1 && Vector3.Distance(transform.position, targetPlayer.transform.position) > 10)
             {
-                StartCoroutine(GunAttack());
+                gunAttackCoroutine = StartCoroutine(GunAttack());
             }
             else
             {
@@ -308,8 +312,8 @@ namespace Tartarus
                 if (enemyHP <= 0 && !isEnemyDead)
                 {
                     DeathServerRpc();
-                    StopCoroutine(GunAttack());
-                    StopCoroutine(SwingAttack());
+                    if (gunAttackCoroutine != null) StopCoroutine(gunAttackCoroutine);
+                    if (swingAttackCoroutine != null) StopCoroutine(swingAttackCoroutine);
                     if (searchCoroutine != null) StopCoroutine(searchCoroutine);
                     KillEnemyOnOwnerClient();
                     return;
@@ -467,6 +471,7 @@ namespace Tartarus
                         continue;
                     }
                     PlayerControllerB playerControllerB = MeetsStandardPlayerCollisionConditions(player);
+                    if (playerControllerB == null) continue;
                     playerControllerB.externalForceAutoFade = Vector3.zero;
                     // The push scales inversely with distance from the enemy. At 3 units from the
                     // camera it is 150 / 3 = 50, and at 6 units it is 25.
@@ -543,10 +548,11 @@ namespace Tartarus
                 }
                 // Each shot schedules the next one through this same RPC, timeBetweenShots apart.
                 // A full load of 6 gives one direct call plus five chained ones, and the chain
-                // stops when bullets reaches 0.
+                // stops when bullets reaches 0. The wait is kept as the volley's coroutine, so a
+                // kill stops it.
                 if (bullets > 0)
                 {
-                    StartCoroutine(Ext.WaitAndDo(
+                    gunAttackCoroutine = StartCoroutine(Ext.WaitAndDo(
                         () => { },
                         timeBetweenShots,
                         () =>

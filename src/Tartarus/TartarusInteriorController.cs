@@ -85,6 +85,7 @@ namespace Tartarus
 
         private void CheckIfStopSource()
         {
+            if (!Plugin.MusicEnabled.Value) return;
 
             // A dead player hears music based on the player they spectate, so the music follows
             // the camera.

@@ -142,14 +142,15 @@ public class TartarusTeleporter : NetworkBehaviour
     public void PlayAudioAtTeleportPositionsClientRpc()
     {
         entrancePointAudio.PlayOneShot(doorAudios[0]);
-        // exitPointAudio is set only by FindExitPoint on this client.
-        exitPointAudio.PlayOneShot(doorAudios[0]);
+        // exitPointAudio is set only by FindExitPoint, which this client may not have run yet.
+        FindExitPoint();
+        if (exitPointAudio != null) exitPointAudio.PlayOneShot(doorAudios[0]);
     }
 
     private void OnTriggerEnter(Collider other)
     {
-        // TeleportPlayer always acts on the local player.
-        if (other.CompareTag("Player"))
+        // TeleportPlayer always acts on the local player, so only the local player's body starts it.
+        if (other.CompareTag("Player") && other.GetComponent<PlayerControllerB>() == GameNetworkManager.Instance.localPlayerController)
             TeleportPlayer();
     }
 }

@@ -77,7 +77,7 @@ public class VelvetTableController : NetworkBehaviour
                     objectToSpawn = objectToSpawnItem.spawnPrefab;
                     GameObject scrapSpawned = Instantiate(objectToSpawn, vector, Quaternion.identity, parent);
                     GrabbableObject scrapGrabbableObject = scrapSpawned.GetComponent<GrabbableObject>();
-                    scrapValueSpawned = (int)(random.Next((objectToSpawnItem.minValue + objectToSpawnItem.maxValue) / 2) * RoundManager.Instance.scrapValueMultiplier * Plugin.VelvetRoomScrapValueMultiplier.Value * (0.5f + 0.15f * tarotRarity));
+                    scrapValueSpawned = (int)(random.Next(objectToSpawnItem.minValue, objectToSpawnItem.maxValue) * RoundManager.Instance.scrapValueMultiplier * Plugin.VelvetRoomScrapValueMultiplier.Value * (0.5f + 0.15f * tarotRarity));
                     scrapGrabbableObject.SetScrapValue(scrapValueSpawned);
                     scrapGrabbableObject.NetworkObject.Spawn();
                     SpawnItemClientRpc(scrapValueSpawned, scrapGrabbableObject.gameObject);

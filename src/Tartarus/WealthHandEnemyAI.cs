@@ -208,17 +208,18 @@ namespace Tartarus
                     // Clearing the node after taking it forces a fresh search on the next
                     // interval, so the flee target follows the player.
                     this.farthestNodeFromTargetPlayer = null;
-                    if (farthestNodeFromTargetPlayer != null)
-                    {
-                        this.targetNode = farthestNodeFromTargetPlayer;
-                        this.SetDestinationToPosition(this.targetNode.position);
-                    }
-                    else if (this.avoidPlayersTimer > 5f && Vector3.Distance(eye.position, closestSeenPlayer.transform.position) > 10)
+                    if (this.avoidPlayersTimer > 5f && Vector3.Distance(eye.position, closestSeenPlayer.transform.position) > 10)
                     {
                         LogIfDebugBuild("Stop Target Player");
+                        closestSeenPlayer = null;
                         StartSearch(transform.position);
                         ChangeStateClientRpc(State.Wander);
                         DoAnimationClientRpc("wander");
+                    }
+                    else if (farthestNodeFromTargetPlayer != null)
+                    {
+                        this.targetNode = farthestNodeFromTargetPlayer;
+                        this.SetDestinationToPosition(this.targetNode.position);
                     }
                     break;
                 default:

@@ -11,6 +11,7 @@ namespace GameNetcodeStuff
     {
         public int health = 100;
         public bool isPlayerDead;
+        public bool isPlayerControlled;
         public bool isInsideFactory;
         public bool isInElevator;
         public bool isCrouching;
@@ -44,6 +45,7 @@ namespace GameNetcodeStuff
         {
             if (isPlayerDead) return;
             isPlayerDead = true;
+            isPlayerControlled = false;
             health = 0;
             if (spawnBody)
             {

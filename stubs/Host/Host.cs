@@ -50,6 +50,7 @@ namespace Stubs
             body.AddComponent<NetworkObject>().OwnerClientId = (ulong)id;
             var player = body.AddComponent<PlayerControllerB>();
             player.playerClientId = player.actualClientId = (ulong)id;
+            player.isPlayerControlled = true;
             player.thisPlayerBody = body.transform;
             var camera = new GameObject("PlayerCamera");
             camera.transform.parent = body.transform;
