@@ -212,7 +212,7 @@ namespace Tartarus.Tests
 
             // A swing that lands on the dead player's spot is dropped.
             local.KillPlayer(Vector3.zero);
-            reaper.DamagePlayerClientRpc();
+            Assert.Null(Record.Exception(reaper.DamagePlayerClientRpc));
         }
 
         [Fact]

@@ -107,7 +107,7 @@ namespace Tartarus.Tests
             Assert.Contains(teleporter.doorAudios[0], exitAudio.oneShots);
             UnityEngine.Object.Destroy(exitAudio);
             Host.Frame();
-            teleporter.PlayAudioAtTeleportPositionsServerRpc();
+            Assert.Null(Record.Exception(teleporter.PlayAudioAtTeleportPositionsServerRpc));
         }
 
         [Fact]

@@ -23,7 +23,6 @@ public class EnemyAI : NetworkBehaviour
     public SkinnedMeshRenderer[] skinnedMeshRenderers = new SkinnedMeshRenderer[0];
     public Transform eye;
     public AudioClip dieSFX;
-    public AudioClip hitBodySFX;
     public int enemyHP = 3;
     public bool isEnemyDead;
     public PlayerControllerB targetPlayer;
@@ -164,7 +163,6 @@ public class EnemyAI : NetworkBehaviour
 
     public virtual void HitEnemy(int force = 1, PlayerControllerB playerWhoHit = null, bool playHitSFX = false, int hitID = -1)
     {
-        if (playHitSFX && hitBodySFX != null) creatureSFX.PlayOneShot(hitBodySFX);
     }
 
     public virtual void KillEnemy(bool destroy = false)
