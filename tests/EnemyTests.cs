@@ -213,6 +213,12 @@ namespace Tartarus.Tests
             // A swing that lands on the dead player's spot is dropped.
             local.KillPlayer(Vector3.zero);
             Assert.Null(Record.Exception(reaper.DamagePlayerClientRpc));
+
+            // It leaves the dead player for a living one, past an empty slot.
+            remote.transform.position = new Vector3(0, 0, 12);
+            StartOfRound.Instance.allPlayerScripts = new[] { local, New("Empty slot", new Vector3(0, 0, 6)).AddComponent<GameNetcodeStuff.PlayerControllerB>(), remote };
+            Host.Run(2f);
+            Assert.Equal(remote, reaper.targetPlayer);
         }
 
         [Fact]

@@ -59,6 +59,7 @@ namespace Tartarus
         public Transform turnCompass = null;
         public Transform attackArea = null;
         private System.Random enemyRandom = null;
+        private Coroutine swingAttackCoroutine;
 
         [SerializeField] private List<GameObject> possibleDrops = null;
 
@@ -221,9 +222,8 @@ namespace Tartarus
             // such player is farther than that, the method returns false.
             mostOptimalDistance = 2000f;
             targetPlayer = null;
-            // Player slots 0 through connectedPlayersAmount are checked, which is one more than
-            // the count of connected players.
-            for (int i = 0; i < StartOfRound.Instance.connectedPlayersAmount + 1; i++)
+            // Every player slot is checked, as slots need not be contiguous.
+            for (int i = 0; i < StartOfRound.Instance.allPlayerScripts.Length; i++)
             {
                 if (!StartOfRound.Instance.allPlayerScripts[i].isPlayerControlled || StartOfRound.Instance.allPlayerScripts[i].isPlayerDead) continue;
                 tempDist = Vector3.Distance(this.transform.position, StartOfRound.Instance.allPlayerScripts[i].transform.position);
@@ -250,7 +250,7 @@ namespace Tartarus
             // target being within 4 units.
             if (enemyRandom.Next(0, 1) == 0 && timeSinceAttacking > 1 && Vector3.Distance(this.transform.position, targetPlayer.transform.position) < 4)
             {
-                StartCoroutine(SwingAttack());
+                swingAttackCoroutine = StartCoroutine(SwingAttack());
             }
             else
             {
@@ -320,9 +320,8 @@ namespace Tartarus
                 {
                     DeathServerRpc();
 
-                    // Each call to SwingAttack makes a new enumerator, so this does not stop a
-                    // swing that is already running.
-                    StopCoroutine(SwingAttack());
+                    // The running swing is stopped, so it sends no hit after death.
+                    if (swingAttackCoroutine != null) StopCoroutine(swingAttackCoroutine);
                     if (searchCoroutine != null) StopCoroutine(searchCoroutine);
 
                     KillEnemyOnOwnerClient();
@@ -414,9 +413,8 @@ namespace Tartarus
 
             yield return new WaitForSeconds(1f);
 
-            // Index 0 is the base state index, which this class never changes itself; it tracks
-            // its own state in stateType.
-            if (currentBehaviourStateIndex == 0)
+            // A wandering enemy goes back to its walk; any other state returns to the alert pose.
+            if (stateType == State.Wander)
                 DoAnimationClientRpc("stopChase");
             else
                 DoAnimationClientRpc("alert");

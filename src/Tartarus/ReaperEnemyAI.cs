@@ -207,9 +207,9 @@ namespace Tartarus
             // never picked, and the method then returns false.
             mostOptimalDistance = 2000f;
             targetPlayer = null;
-            // The count plus one also covers the host's slot at index 0. Uncontrolled and dead
-            // players are skipped.
-            for (int i = 0; i < StartOfRound.Instance.connectedPlayersAmount + 1; i++)
+            // Every player slot is checked, as slots need not be contiguous. Uncontrolled and
+            // dead players are skipped.
+            for (int i = 0; i < StartOfRound.Instance.allPlayerScripts.Length; i++)
             {
                 if (!StartOfRound.Instance.allPlayerScripts[i].isPlayerControlled || StartOfRound.Instance.allPlayerScripts[i].isPlayerDead) continue;
                 tempDist = Vector3.Distance(transform.position, StartOfRound.Instance.allPlayerScripts[i].transform.position);
@@ -502,7 +502,7 @@ namespace Tartarus
                     // With 6 bullets, the first shot leaves 5 (odd, right gun) and the next leaves
                     // 4 (even, left gun).
                     if (bullets % 2 != 0) GunShootingSite = rightGunAttackPoint;
-                    GunFlareClientRpc();
+                    GunFlareClientRpc(bullets);
                     RaycastHit hit;
                     // This first linecast only places the trail end and hits hazards. Damage to
                     // the player comes from the second cast below.
@@ -525,13 +525,13 @@ namespace Tartarus
                                 landmineObject.GetComponent<IHittable>().Hit(1, Vector3.forward);
                             }
                         }
-                        BulletTrailClientRpc(hit.point);
+                        BulletTrailClientRpc(hit.point, bullets);
                     }
                     else
                     {
                         // On a miss, the trail runs 100 units straight along the enemy's facing
                         // from the chosen gun.
-                        BulletTrailClientRpc(GunShootingSite.position + transform.forward * 100);
+                        BulletTrailClientRpc(GunShootingSite.position + transform.forward * 100, bullets);
                     }
                     RaycastHit hit2;
                     if (Physics.Linecast(GunShootingSite.position, target, out hit2, bulletLayerMask.value))
@@ -563,7 +563,7 @@ namespace Tartarus
                 }
                 else if (stateType == State.GunAttackInProgress)
                 {
-                    stateType = State.StickingInFrontOfPlayer;
+                    ChangeStateClientRpc(State.StickingInFrontOfPlayer);
                     bullets = Plugin.ReaperMaxBullets.Value;
                 }
             }
@@ -586,15 +586,15 @@ namespace Tartarus
             }
         }
         [ClientRpc]
-        public void BulletTrailClientRpc(Vector3 HitPoint)
+        public void BulletTrailClientRpc(Vector3 HitPoint, float bullets)
         {
-            StartCoroutine(BulletTrail(HitPoint));
+            StartCoroutine(BulletTrail(HitPoint, bullets));
         }
         #region BulletTrailClientRpc
-        private IEnumerator BulletTrail(Vector3 HitPoint)
+        private IEnumerator BulletTrail(Vector3 HitPoint, float bullets)
         {
-            // The trail side is picked from the bullets value this instance holds when the RPC
-            // arrives.
+            // The trail side is picked from the server's bullet count sent with the RPC, so it
+            // matches the gun that fired.
             TrailRenderer trailRenderer = bullets % 2 == 0 ? bulletLeft : bulletRight;
             Vector3 startPosition = bullets % 2 == 0 ? leftGunAttackPoint.position : rightGunAttackPoint.position;
             trailRenderer.transform.position = startPosition;
@@ -619,8 +619,9 @@ namespace Tartarus
         #region GunFlareClientRpc
         
         [ClientRpc]
-        public void GunFlareClientRpc()
+        public void GunFlareClientRpc(float bullets)
         {
+            // The server's bullet count picks the gun, as it did for the shot.
             if (bullets % 2 == 0)
             {
                 leftGunFlare.Play();

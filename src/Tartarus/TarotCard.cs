@@ -18,7 +18,7 @@ namespace Tartarus
         {
             base.Start();
             //rotate based off y axis
-            this.transform.rotation = new Quaternion(0f, 0f, 0f, 0f);
+            this.transform.rotation = Quaternion.identity;
             // Spins about the local y axis at 8 degrees per second until first picked up.
             rotationVelocity = new Vector3(0, 8, 0);
         }

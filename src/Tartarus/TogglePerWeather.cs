@@ -25,12 +25,12 @@ public class TogglePerWeather : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoOptimization | MethodImplOptions.NoInlining)]
     public void WeatherRegistryCheck()
     {
-        // The enum name must equal the registry's weather name. Disabling still uses the base
-        // game's weather.
+        // The enum name must equal the registry's weather name, for triggering and disabling
+        // alike.
         if (preferredState.ToString() == WeatherManager.GetCurrentWeatherName(RoundManager.Instance.currentLevel) &&
             isAnimator)
             GetComponent<Animator>().SetTrigger(preferredState.ToString());
-        else if (!WeatherMatches() && !isAnimator)
+        else if (preferredState.ToString() != WeatherManager.GetCurrentWeatherName(RoundManager.Instance.currentLevel) && !isAnimator)
             gameObject.SetActive(false);
     }
 

@@ -273,9 +273,9 @@ namespace Tartarus
         [ServerRpc]
         public void DeathServerRpc()
         {
-            // Range's upper bound is exclusive, so rand2 is 0 to 100; a setting of 100 always
-            // gives a tarot, below 0 never.
-            int rand2 = UnityEngine.Random.Range(0, 101);
+            // Range's upper bound is exclusive, so rand2 is 1 to 100; a setting of 100 always
+            // gives a tarot, 0 never.
+            int rand2 = UnityEngine.Random.Range(1, 101);
 
             if (rand2 <= Plugin.WorldTarotSpawnChance.Value)
             {

@@ -64,16 +64,16 @@ namespace Tartarus
             else if (currBlock == 5)
                 list = possibleDropsBlock6;
 
-            // Range(0, 101) gives 0 to 100 inclusive, so a configured chance of 0 still succeeds
-            // on a roll of 0 (about 1 in 101), and 100 always succeeds.
-            int dice = UnityEngine.Random.Range(0, 101);
+            // Range(1, 101) gives 1 to 100, so a configured chance of 0 never succeeds and 100
+            // always does.
+            int dice = UnityEngine.Random.Range(1, 101);
 
             if (dice <= Plugin.TarotSpawnChance.Value)
             {
                 // A second roll, made only after the first passes, chooses between the world tarot
                 // and a floor-specific card, so the overall world tarot chance is the product of
                 // both, e.g. 50% of 20% is about 10%.
-                int dice2 = UnityEngine.Random.Range(0, 101);
+                int dice2 = UnityEngine.Random.Range(1, 101);
 
                 if (dice2 <= Plugin.WorldTarotSpawnChance.Value)
                 {
