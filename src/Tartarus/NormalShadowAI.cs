@@ -113,7 +113,7 @@ namespace Tartarus
                     turnCompass.LookAt(targetPlayer.gameplayCamera.transform.position);
                     // The turn only follows the yaw of turnCompass, so the body stays upright. At
                     // 60 fps it closes 4 * 1/60, about 7%, of the remaining angle each frame.
-                    transform.rotation = Quaternion.Lerp(transform.rotation, Quaternion.Euler(new Vector3(0, turnCompass.eulerAngles.y, 0)), (4f) * Time.deltaTime);
+                    transform.rotation = Quaternion.Lerp(transform.rotation, Quaternion.Euler(new Vector3(0, turnCompass.eulerAngles.y, 0)), 4f * Time.deltaTime);
                 }
             }
         }
@@ -254,10 +254,9 @@ namespace Tartarus
             }
             else
             {
-                var p = targetPlayer.transform.position;
                 // Two units along the creature's own backward direction from the player's
                 // position.
-                StalkPos = p - transform.forward * 2;
+                StalkPos = targetPlayer.transform.position - transform.forward * 2;
             }
             SetDestinationToPosition(StalkPos, false);
         }
@@ -350,7 +349,7 @@ namespace Tartarus
             
             if (card != null)
             {
-                card.GetComponent<Unity.Netcode.NetworkObject>().Spawn();
+                card.GetComponent<NetworkObject>().Spawn();
                 // The rarity is set after Spawn, so this assignment happens only on the server's
                 // copy.
                 card.GetComponent<TarotCard>().tarotRarity = 4;
@@ -394,7 +393,7 @@ namespace Tartarus
 
                 // Dividing by 3 makes the dissolve take about three seconds whatever the frame
                 // rate.
-                duration = (duration + (Time.deltaTime / 3));
+                duration += Time.deltaTime / 3;
 
                 yield return null;
             }
@@ -456,11 +455,11 @@ namespace Tartarus
         {
             // We only damage a player with this RPC if the player is the owner of this client.
 
-            int layer = 8;
+            int layerMask = 8;
 
             // lossyScale is used as the half-extents, so the box is twice the attack area's world
             // scale. The box is axis-aligned and ignores the creature's rotation.
-            Collider[] hitColliders = Physics.OverlapBox(attackArea.position, attackArea.lossyScale, Quaternion.identity, layer, QueryTriggerInteraction.Ignore);
+            Collider[] hitColliders = Physics.OverlapBox(attackArea.position, attackArea.lossyScale, Quaternion.identity, layerMask, QueryTriggerInteraction.Ignore);
 
             if (hitColliders.Length != 0)
             {

@@ -110,9 +110,8 @@ namespace Tartarus
             timeSinceNewRandPos += Time.deltaTime;
             if (targetPlayer != null)
             {
-                // Turning toward the target happens in every state except SearchingForPlayer. The
-                // negated pair reduces to "stalking or swinging", and the OR adds the gun state.
-                if (!(stateType != State.StickingInFrontOfPlayer && stateType != State.SwingAttackInProgress) || stateType == State.GunAttackInProgress)
+                // Turning toward the target happens in every state except SearchingForPlayer.
+                if (stateType == State.StickingInFrontOfPlayer || stateType == State.SwingAttackInProgress || stateType == State.GunAttackInProgress)
                 {
                     turnCompass.LookAt(targetPlayer.gameplayCamera.transform.position);
                     transform.rotation = Quaternion.Lerp(transform.rotation, Quaternion.Euler(new Vector3(0, turnCompass.eulerAngles.y, 0)), 4 * Time.deltaTime);
@@ -453,10 +452,10 @@ namespace Tartarus
         public void DamagePlayerClientRpc()
         {
             timeSinceHittingLocalPlayer = 0;
-            int layer = 8;
+            int layerMask = 8;
             // The box uses the attack area's world scale as its half-extents and ignores trigger
             // colliders.
-            Collider[] hitColliders = Physics.OverlapBox(attackArea.position, attackArea.lossyScale, Quaternion.identity, layer, QueryTriggerInteraction.Ignore);
+            Collider[] hitColliders = Physics.OverlapBox(attackArea.position, attackArea.lossyScale, Quaternion.identity, layerMask, QueryTriggerInteraction.Ignore);
             if (hitColliders.Length != 0)
             {
                 // Only the server sends the impact sound, so each client hears it once rather than

@@ -101,13 +101,12 @@ namespace Tartarus
 
             if (this.IsOwner && this.gettingFarthestNodeFromPlayerAsync && closestSeenPlayer != null)
             {
-                Transform farthestNodeAsync;
                 // The owner searches for a far node each frame until the base call reports
                 // completion; the first half second after an alert checks 30 nodes per frame,
                 // later 10.
                 int iterationSize = timeSinceAlert < 0.5f ? 30 : 10;
 
-                farthestNodeAsync = base.ChooseFarthestNodeFromPosition(closestSeenPlayer.transform.position, true, 0, true, iterationSize);
+                Transform farthestNodeAsync = ChooseFarthestNodeFromPosition(closestSeenPlayer.transform.position, true, 0, true, iterationSize);
 
                 // Until the search finishes the timers below are not advanced, so Update returns
                 // early on those frames.
@@ -141,12 +140,12 @@ namespace Tartarus
 
                     PlayerControllerB player = FoundClosestPlayerInRange(25, 1);
 
-                    if (((UnityEngine.Object)player != (UnityEngine.Object)null))
+                    if (player != null)
                     {
                         // Switch focus only when none is held or a different player is nearer to
                         // the eye; the new focus resets the avoid timer and hands ownership to
                         // that player's client.
-                        if (((UnityEngine.Object)this.closestSeenPlayer == (UnityEngine.Object)null) || (((UnityEngine.Object)player != (UnityEngine.Object)this.closestSeenPlayer) && Vector3.Distance(eye.position, player.transform.position) < Vector3.Distance(eye.position, closestSeenPlayer.transform.position)))
+                        if (this.closestSeenPlayer == null || (player != this.closestSeenPlayer && Vector3.Distance(eye.position, player.transform.position) < Vector3.Distance(eye.position, closestSeenPlayer.transform.position)))
                         {
                             closestSeenPlayer = player;
                             avoidPlayersTimer = 0f;
@@ -171,7 +170,7 @@ namespace Tartarus
 
                     agent.speed = 0f;
 
-                    if ((UnityEngine.Object)targetPlayer != (UnityEngine.Object)null)
+                    if (targetPlayer != null)
                     {
                         turnCompass.LookAt(targetPlayer.gameplayCamera.transform.position);
                         transform.rotation = Quaternion.Lerp(transform.rotation, Quaternion.Euler(new Vector3(0f, turnCompass.eulerAngles.y, 0f)), 4f * Time.deltaTime);
@@ -186,9 +185,9 @@ namespace Tartarus
 
                     PlayerControllerB player2 = FoundClosestPlayerInRange(25, 1);
 
-                    if (((UnityEngine.Object)player2 != (UnityEngine.Object)null))
+                    if (player2 != null)
                     {
-                        if (((UnityEngine.Object)this.closestSeenPlayer == (UnityEngine.Object)null) || (((UnityEngine.Object)player2 != (UnityEngine.Object)this.closestSeenPlayer) && Vector3.Distance(eye.position, player2.transform.position) < Vector3.Distance(eye.position, closestSeenPlayer.transform.position)))
+                        if (this.closestSeenPlayer == null || (player2 != this.closestSeenPlayer && Vector3.Distance(eye.position, player2.transform.position) < Vector3.Distance(eye.position, closestSeenPlayer.transform.position)))
                         {
                             closestSeenPlayer = player2;
                             avoidPlayersTimer = 0f;
@@ -234,7 +233,7 @@ namespace Tartarus
             // units or more away, and senseRange is not read.
             TargetClosestPlayer(1.5f);
 
-            if ((UnityEngine.Object)targetPlayer != (UnityEngine.Object)null && Vector3.Distance(transform.position, targetPlayer.transform.position) < range)
+            if (targetPlayer != null && Vector3.Distance(transform.position, targetPlayer.transform.position) < range)
             {
                 return targetPlayer;
             }
@@ -313,7 +312,7 @@ namespace Tartarus
         {
             // Each client runs the dissolve locally; with unreliable delivery a lost message skips
             // the effect on that client.
-            base.StartCoroutine(DeathCoroutine());
+            StartCoroutine(DeathCoroutine());
         }
 
         public IEnumerator DeathCoroutine()
