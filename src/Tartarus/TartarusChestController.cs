@@ -85,8 +85,7 @@ namespace Tartarus
                 if (objectToSpawn == null)
                     Debug.LogError("Tartarus (TartarusChestController) Error: Object to spawn is NULL. Please report this!");
 
-                var _PlayerControllerB = GameNetworkManager.Instance.localPlayerController;
-                OpenChestServerRpc(_PlayerControllerB);
+                OpenChestServerRpc(GameNetworkManager.Instance.localPlayerController);
 
                 
                 

@@ -45,7 +45,7 @@ namespace Tartarus
                 hasSetScrap = true;
 
                 // Layer mask value 64 is bit 6, which the code treats as the item layer.
-                LayerMask example = 64;//object layer
+                LayerMask itemLayerMask = 64;
 
                 //go through each chest and see which scrap is in overlap
                 foreach (var chest in chests)
@@ -54,7 +54,7 @@ namespace Tartarus
                     var chestController = chest.GetComponent<TartarusChestController>();
                     // localScale is passed as the half-extents, so the box is twice the detect
                     // area's scale and is not rotated.
-                    Collider[] collides = Physics.OverlapBox(chestController.detectArea.position, chestController.detectArea.localScale, Quaternion.identity, example);
+                    Collider[] collides = Physics.OverlapBox(chestController.detectArea.position, chestController.detectArea.localScale, Quaternion.identity, itemLayerMask);
 
                     //check if overlap is not empty
                     if (collides.Length != 0 && chestController.objectToSpawn == null)
@@ -108,12 +108,10 @@ namespace Tartarus
 
         private bool ScrapAlreadyTaken(GameObject scrap)
         {
-            int i = 0;
             foreach (var item in scrapTakenByChests)
             {
                 if (scrap == item)
                     return true;
-                i++;
             }
             return false;
         }

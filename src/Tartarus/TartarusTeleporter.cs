@@ -47,9 +47,7 @@ public class TartarusTeleporter : NetworkBehaviour
 
     public void TeleportPlayer()
     {
-        var errored = false;
-        if (!FindExitPoint()) errored = true;
-        if (errored)
+        if (!FindExitPoint())
         {
             HUDManager.Instance.DisplayTip("???", "The entrance appears to be blocked.", false);
             return;

@@ -70,12 +70,12 @@ public class VelvetTableController : NetworkBehaviour
                     
                     // Determine object to spawn
                     System.Random random = new System.Random();
-                    int i3 = RoundManager.Instance.GetRandomWeightedIndexList(objectRarityList, random);
+                    int spawnIndex = RoundManager.Instance.GetRandomWeightedIndexList(objectRarityList, random);
                     Transform parent = (((player != null && player.isInElevator) || StartOfRound.Instance.inShipPhase) && RoundManager.Instance.spawnedScrapContainer != null) ? RoundManager.Instance.spawnedScrapContainer : StartOfRound.Instance.elevatorTransform;
-                    Vector3 vector = instantiatePosition.position + Vector3.up * 0.25f;
-                    objectToSpawnItem = RoundManager.Instance.currentLevel.spawnableScrap[i3].spawnableItem;
+                    Vector3 spawnPosition = instantiatePosition.position + Vector3.up * 0.25f;
+                    objectToSpawnItem = RoundManager.Instance.currentLevel.spawnableScrap[spawnIndex].spawnableItem;
                     objectToSpawn = objectToSpawnItem.spawnPrefab;
-                    GameObject scrapSpawned = Instantiate(objectToSpawn, vector, Quaternion.identity, parent);
+                    GameObject scrapSpawned = Instantiate(objectToSpawn, spawnPosition, Quaternion.identity, parent);
                     GrabbableObject scrapGrabbableObject = scrapSpawned.GetComponent<GrabbableObject>();
                     scrapValueSpawned = (int)(random.Next(objectToSpawnItem.minValue, objectToSpawnItem.maxValue) * RoundManager.Instance.scrapValueMultiplier * Plugin.VelvetRoomScrapValueMultiplier.Value * (0.5f + 0.15f * tarotRarity));
                     scrapGrabbableObject.SetScrapValue(scrapValueSpawned);
