@@ -17,7 +17,7 @@ namespace Tartarus
     [BepInDependency("imabatby.lethallevelloader", BepInDependency.DependencyFlags.HardDependency)]
     [BepInDependency("evaisa.lethallib", BepInDependency.DependencyFlags.HardDependency)]
     [BepInDependency("com.github.teamxiaolan.dawnlib", BepInDependency.DependencyFlags.HardDependency)]
-    [BepInPlugin(Id, ModGUID, "1.3.0")]
+    [BepInPlugin(Id, ModName, "1.3.0")]
     public class Plugin : BaseUnityPlugin
     {
         /// <summary>
@@ -33,7 +33,7 @@ namespace Tartarus
             // fails.
             Log = Logger;
 
-            Log.LogDebug($"Thank you for trying out Tartarus! I sincerely hope you enjoy the mod :) -Bratavio");
+            Log.LogDebug("Thank you for trying out Tartarus! I sincerely hope you enjoy the mod :) -Bratavio");
 
             // Configs are bound before patching so that any patched code reads entries that
             // already exist.
@@ -114,9 +114,9 @@ namespace Tartarus
         }
 
         internal static ManualLogSource Log { get; private set; } = null;
-        public const string ModGUID = "Tartarus";
+        public const string ModName = "Tartarus";
         public const string Id = "com.github.Bratavio.Tartarus";
-        public static string Name { get { return ModGUID; } }
+        public static string Name { get { return ModName; } }
         public static string Version { get { return "1.3.0"; } }
         internal static readonly Harmony Harmony = new Harmony("Tartarus");
 

@@ -36,7 +36,7 @@ namespace Tartarus
         /// The hitting client sends its own current floor, so drops match the floor the hitter is
         /// on.
         /// </summary>
-        bool IHittable.Hit(int force, Vector3 hitDirection, PlayerControllerB playerWhoHit, bool playHitSFX, int hitID = -1)
+        bool IHittable.Hit(int force, Vector3 hitDirection, PlayerControllerB playerWhoHit, bool playHitSFX, int hitID)
         {
             int currBlock = TartarusInteriorController.Instance.currTartarusFloor;
             OnHitServerRpc(currBlock);
