@@ -212,7 +212,9 @@ namespace Tartarus.Tests
 
             // A swing that lands on the dead player's spot is dropped.
             local.KillPlayer(Vector3.zero);
-            Assert.Null(Record.Exception(reaper.DamagePlayerClientRpc));
+            var force = local.externalForceAutoFade;
+            reaper.DamagePlayerClientRpc();
+            Assert.Equal(force, local.externalForceAutoFade);
 
             // It leaves the dead player for a living one, past an empty slot.
             remote.transform.position = new Vector3(0, 0, 12);

@@ -101,13 +101,14 @@ namespace Tartarus.Tests
             Assert.NotEqual(new Vector3(50, 0, 50), local.transform.position);
 
             // A door sound on a client that has not looked up the exit yet, then on an exit with
-            // no audio source.
+            // no audio source: the entrance still plays it.
             teleporter = Teleporter();
             teleporter.PlayAudioAtTeleportPositionsServerRpc();
             Assert.Contains(teleporter.doorAudios[0], exitAudio.oneShots);
             UnityEngine.Object.Destroy(exitAudio);
             Host.Frame();
-            Assert.Null(Record.Exception(teleporter.PlayAudioAtTeleportPositionsServerRpc));
+            teleporter.PlayAudioAtTeleportPositionsServerRpc();
+            Assert.Equal(2, teleporter.entrancePointAudio.oneShots.Count);
         }
 
         [Fact]
